@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using DBRef;
 using SampleAssembly;
 using SampleAssembly2;
@@ -23,6 +24,9 @@ namespace ConsoleApplication1
     }
     public class MessageRunner
     {
+        // Not inlined into Main: the sample assemblies must be loaded only after new Utility()
+        // has hooked the resolver.
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public string TestMethod1() {
             // Fully qualified because SampleAssembly and SampleAssembly2 both define Class1; with
             // both namespaces imported, a bare Class1 would be ambiguous and fail to compile.
@@ -30,6 +34,7 @@ namespace ConsoleApplication1
             return cls1.TestMessage1();
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public string TestMethod2()
         {
             SampleAssembly2.Class1 cls1 = new SampleAssembly2.Class1();

@@ -42,6 +42,16 @@ namespace DBRef
 			SetupCaching();
 		}
 		
+		public Database(string connectionString)
+		{
+			// No section here, so no cache is set up; the resolver still reads the running
+			// application's own DBRefSection.
+			System.AppDomain.CurrentDomain.AssemblyResolve += this.CurrentDomain_AssemblyResolve;
+			_config = new DBRefDataDataContext(connectionString);
+			if (!_config.DatabaseExists())
+				_config.CreateDatabase();
+		}
+		
 		#endregion
 		
 		#region Properties
@@ -51,7 +61,7 @@ namespace DBRef
 			get
 			{
 				// This is the folder holding this library: "C:\App\DBRef.dll" gives "C:\App".
-				return System.Reflection.Assembly.GetExecutingAssembly().Location.Substring(0, System.Reflection.Assembly.GetExecutingAssembly().Location.LastIndexOf("\\"));
+				return System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 			}
 		}
 		
@@ -70,10 +80,12 @@ namespace DBRef
 			if (_dbRefConfig.Cache)
 			{
 				string versionFolder = string.Format("{0}\\{1}", cacheFolder, _dbRefConfig.ReleaseVersion);
-				// Requires an application row named ApplicationName whose UpdatedDate is set;
-				// .Value throws when the date is null. New rows get only CreatedDate, so
-				// CreateApplication must have run twice for that name.
-				System.DateTime lastModified = GetApplicationDateModified().Value;
+				// Skipped until the application row named ApplicationName has an UpdatedDate. New
+				// rows get only CreatedDate, so CreateApplication must have run twice for that name.
+				System.Nullable<System.DateTime> dateModified = GetApplicationDateModified();
+				if (!dateModified.HasValue)
+					return;
+				System.DateTime lastModified = dateModified.Value;
 				
 				if (!System.IO.Directory.Exists(versionFolder))
 					System.IO.Directory.CreateDirectory(versionFolder);
@@ -291,6 +303,37 @@ namespace DBRef
 				dateModified = application.First();
 			
 			return dateModified;
+		}
+		
+		public byte[] GetAssemblyStream(string fileName, string release, string applicationName)
+		{
+			// First throws when no active manifest of the release ties the file to the application.
+			var data = from m in _config.Manifests
+				join a in _config.Applications on m.ApplicationId equals a.Id
+				join asm in _config.Assemblies on m.AssemblyId equals asm.Id
+				where a.Name == applicationName && m.Release == release && m.IsActive && asm.Filename == fileName
+				select asm.Data;
+			return data.First();
+		}
+		
+		public Assembly CreateAssembly(string filePath, string assemblyVersion, string assemblyName)
+		{
+			return CreateAssembly(System.IO.Path.GetFileName(filePath), System.IO.File.ReadAllBytes(filePath), assemblyVersion, assemblyName);
+		}
+		
+		public void RegisterAssembly(string applicationName, string version, System.Collections.Generic.List<string> files)
+		{
+			Application app = CreateApplication(applicationName);
+			foreach (string file in files)
+				CreateManifest(app.Id, CreateAssembly(file, version, System.IO.Path.GetFileNameWithoutExtension(file)).Id, version);
+		}
+		
+		public void TestConfig()
+		{
+			DBRef.Configuration.DBRefSection dbRefConfig = System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
+			System.Console.WriteLine("ApplicationName: {0}, ReleaseVersion: {1}, DatabaseConnection: {2}, Cache: {3}", dbRefConfig.ApplicationName, dbRefConfig.ReleaseVersion, dbRefConfig.DatabaseConnection, dbRefConfig.Cache);
+			foreach (DBRef.Configuration.Assembly a in dbRefConfig.Assemblies)
+				System.Console.WriteLine("Assembly: {0}", a.Name);
 		}
 		#endregion
 	}

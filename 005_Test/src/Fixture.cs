@@ -4,6 +4,9 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 using DBRef;
 using System.Security.Cryptography;
 using System.IO;
+using System.Linq;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 namespace Test
 {
@@ -18,6 +21,10 @@ namespace Test
         /// MSTest sets this field through the TestContext property before each test runs.
         /// </summary>
         TestContext testContextInstance;
+
+        /// <summary>The "DBRef" connection string of this program's App.config, and the folder the build puts the test in.</summary>
+        static readonly string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["DBRef"].ConnectionString;
+        static readonly string Folder = Path.GetDirectoryName(typeof(Fixture).Assembly.Location);
         #region Constructors
 
         public Fixture()
@@ -51,8 +58,14 @@ namespace Test
         {
             // This test has no try/catch, so an exception reaches MSTest directly and is reported
             // as thrown.
-            DBRef.Database target = new DBRef.Database("Server=devdb.example\\INSTANCE01;Database=DBREF;Trusted_Connection=yes;");
+            DBRef.Database target = new DBRef.Database(ConnectionString);
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
             target.TestConfig();
+            Console.SetOut(console);
+            StringAssert.Contains(output.ToString(), "ApplicationName: ConsoleApplication1, ReleaseVersion: 1.0.0.0, DatabaseConnection: DBRef, Cache: False");
+            StringAssert.Contains(output.ToString(), "Assembly: SampleAssembly");
         }
 
         /// <summary>
@@ -63,15 +76,15 @@ namespace Test
         {
             try
             {
-                DBRef.Database target = new DBRef.Database("Server=devdb.example\\INSTANCE01;Database=DBREF;Trusted_Connection=yes;");
+                DBRef.Database target = new DBRef.Database(ConnectionString);
                 List<string> dependencies = new List<string>()
                 {
-                    @"C:\Projects\trunk\Non-Core\DBRef\Test\Reference\Microsoft.SqlServer.BatchParser.dll",
-                    @"C:\Projects\trunk\Non-Core\DBRef\Test\Reference\Microsoft.SqlServer.Replication.dll"
+                    Path.Combine(Folder, "DBRef.dll"),
+                    Path.Combine(Folder, "SqlServerStandIn.dll")
                 };
-                // The dependency paths are absolute, so this test depends on the directory layout
-                // of the machine that runs it.
+                // The dependencies are files that the build puts beside the test.
                 target.RegisterAssembly("MyApp", "1.0.0.", dependencies);
+                CollectionAssert.AreEqual(GetFileStream(dependencies[1]), target.GetAssemblyStream("SqlServerStandIn.dll", "1.0.0.", "MyApp"));
             }
             catch (Exception ex)
             {
@@ -90,10 +103,17 @@ namespace Test
         {
             try
             {
-                DBRef.Database target = new DBRef.Database("Server=devdb.example\\INSTANCE01;Database=DBREF;Trusted_Connection=yes;");
-                // The assembly is read from an absolute path, so it must be present there before
-                // the test runs.
-                target.CreateAssembly("C:\\Projects\\trunk\\Non-Core\\DBRef\\Test\\DBRef.dll", "1.0.0.0", "MyAssembly");
+                DBRef.Database target = new DBRef.Database(ConnectionString);
+                // The assembly is read from beside the test and stored under its file name.
+                DBRef.Assembly asm = target.CreateAssembly(Path.Combine(Folder, "DBRef.dll"), "1.0.0.0", "MyAssembly");
+                Assert.AreEqual("DBRef.dll", asm.Filename);
+                CollectionAssert.AreEqual(GetFileStream(Path.Combine(Folder, "DBRef.dll")), asm.Data);
+
+                // The same file, version and name keep one row, whose Data is replaced.
+                DBRef.Assembly replaced = new DBRef.Database(ConnectionString).CreateAssembly("DBRef.dll", new byte[] { 1, 2 }, "1.0.0.0", "MyAssembly");
+                Assert.AreEqual(asm.Id, replaced.Id);
+                using (DBRefDataDataContext data = new DBRefDataDataContext(ConnectionString))
+                    CollectionAssert.AreEqual(new byte[] { 1, 2 }, data.Assemblies.Single(a => a.Id == asm.Id).Data);
             }
             catch (Exception ex)
             {
@@ -110,8 +130,14 @@ namespace Test
         {
             try
             {
-                DBRef.Database target = new DBRef.Database("Server=devdb.example\\INSTANCE01;Database=DBREF;Trusted_Connection=yes;");
-                target.CreateApplication("MyTestApp");
+                DBRef.Database target = new DBRef.Database(ConnectionString);
+                // A new application has no modified date until it is created a second time.
+                string name = "MyTestApp " + Guid.NewGuid();
+                DBRef.Application app = target.CreateApplication(name);
+                Assert.IsNull(app.UpdatedDate);
+                DBRef.Application again = new DBRef.Database(ConnectionString).CreateApplication(name);
+                Assert.AreEqual(app.Id, again.Id);
+                Assert.IsNotNull(again.UpdatedDate);
             }
             catch (Exception ex)
             {
@@ -128,10 +154,22 @@ namespace Test
         {
             try
             {
-                DBRef.Database target = new DBRef.Database("Server=devdb.example\\INSTANCE01;Database=DBREF;Trusted_Connection=yes;");
+                DBRef.Database target = new DBRef.Database(ConnectionString);
                 // The two ids are fixed, so every run asks for a manifest for the same pair at
                 // version 1.0.0.0.
-                target.CreateManifest(new Guid("CA1D2870-D164-4587-9A73-E63FACF68FC2"), new Guid("10216928-4975-4AC3-84A4-C962BCD2A10B"), "1.0.0.0");
+                Manifest manifest = target.CreateManifest(new Guid("CA1D2870-D164-4587-9A73-E63FACF68FC2"), new Guid("10216928-4975-4AC3-84A4-C962BCD2A10B"), "1.0.0.0");
+                Assert.AreEqual("1.0.0.0", manifest.Release);
+
+                // An existing manifest that was made inactive stays inactive.
+                using (DBRefDataDataContext data = new DBRefDataDataContext(ConnectionString))
+                {
+                    data.Manifests.Single(m => m.Id == manifest.Id).IsActive = false;
+                    data.SubmitChanges();
+                }
+                Manifest again = new DBRef.Database(ConnectionString).CreateManifest(manifest.ApplicationId, manifest.AssemblyId, "1.0.0.0");
+                Assert.AreEqual(manifest.Id, again.Id);
+                Assert.IsFalse(again.IsActive);
+                Assert.IsNotNull(again.UpdatedDate);
             }
             catch (Exception ex)
             {
@@ -141,7 +179,107 @@ namespace Test
         }
         #endregion
 
+        #region Jobs
+        /// <summary>
+        ///Register: DBRefCommand's Utility registers the assemblies that a config lists from the config's folder
+        ///</summary>
+        [TestMethod()]
+        public void TestRegisterCommand()
+        {
+            string name = "RegisterApp " + Guid.NewGuid();
+            new Utility(LayConfig(name, "2.0", false)).Register();
+            new Utility(LayConfig(name, "2.0", false)).Register();
+            CollectionAssert.AreEqual(GetFileStream(Path.Combine(Folder, "Samples", "SampleAssembly.dll")), new DBRef.Database(ConnectionString).GetAssemblyStream("SampleAssembly.dll", "2.0", name));
+
+            // Registering again updates the same rows.
+            using (DBRefDataDataContext data = new DBRefDataDataContext(ConnectionString))
+            {
+                Guid appId = data.Applications.Single(a => a.Name == name).Id;
+                Assert.AreEqual(1, data.Manifests.Count(m => m.ApplicationId == appId));
+                Assert.AreEqual(1, data.Assemblies.Count(a => a.Filename == "SampleAssembly.dll" && a.Version == "2.0"));
+            }
+        }
+
+        /// <summary>
+        ///DBRefCommand.exe's argument check and its error exit
+        ///</summary>
+        [TestMethod()]
+        public void TestCommandArguments()
+        {
+            Assert.AreEqual(9, RunCommand("", "Usage Information"));
+            Assert.AreEqual(9, RunCommand("/x y", "Usage Information"));
+            Assert.AreEqual(9, RunCommand("/config " + Path.Combine(Folder, "Missing.config"), "An error occurred."));
+        }
+
+        /// <summary>
+        ///The resolver: a listed assembly from the database, null for an unlisted one, ApplicationException for a listed one with no row
+        ///</summary>
+        [TestMethod()]
+        public void TestResolve()
+        {
+            DBRef.Database target = new DBRef.Database(ConnectionString);
+            target.RegisterAssembly("ConsoleApplication1", "1.0.0.0", new List<string>() { Path.Combine(Folder, "Samples", "SampleAssembly.dll") });
+            Assert.AreEqual("Test from assembly1!", SampleMessage());
+            Assert.IsNull(target.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("Unlisted, Version=1.0.0.0")));
+            Assert.ThrowsException<ApplicationException>(() => target.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("NotRegistered")));
+        }
+
+        /// <summary>
+        ///The assembly cache: skipped until the application has a modified date, written then, removed with Cache=false
+        ///</summary>
+        [TestMethod()]
+        public void TestCache()
+        {
+            string name = "CacheApp " + Guid.NewGuid();
+            string release = Path.Combine(Folder, "AssemblyCache", "3.0");
+            new Utility(LayConfig(name, "3.0", true)).Register();
+            new Utility(LayConfig(name, "3.0", true)).Register();
+            new Utility(LayConfig(name, "3.0", true));
+            CollectionAssert.AreEqual(GetFileStream(Path.Combine(Folder, "Samples", "SampleAssembly.dll")), GetFileStream(Path.Combine(release, "SampleAssembly.dll")));
+
+            new Utility(LayConfig(name, "3.0", false));
+            Assert.IsFalse(Directory.Exists(release));
+        }
+        #endregion
+
         #region Private Helpers
+        /// <summary>
+        /// Lays an application's config and the sample assembly it lists in a new folder, as a user does before registering.
+        /// </summary>
+        private string LayConfig(string applicationName, string release, bool cache)
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            File.Copy(Path.Combine(Folder, "Samples", "SampleAssembly.dll"), Path.Combine(folder, "SampleAssembly.dll"));
+            string config = Path.Combine(folder, "App.config");
+            File.WriteAllText(config, string.Format(@"<configuration><configSections><section name=""DBRefSection"" type=""DBRef.Configuration.DBRefSection, DBRef""/></configSections>
+<DBRefSection ApplicationName=""{0}"" ReleaseVersion=""{1}"" DatabaseConnection=""DBRef"" Cache=""{2}""><Assemblies><Assembly Name=""SampleAssembly""/></Assemblies></DBRefSection>
+<connectionStrings><add name=""DBRef"" connectionString=""{3}""/></connectionStrings></configuration>", applicationName, release, cache, ConnectionString));
+            return config;
+        }
+
+        /// <summary>
+        /// Runs DBRefCommand.exe under mono and returns its exit code.
+        /// </summary>
+        private int RunCommand(string arguments, string expected)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Folder, "DBRefCommand.exe") + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process command = Process.Start(info))
+            {
+                StringAssert.Contains(command.StandardOutput.ReadToEnd(), expected);
+                command.WaitForExit();
+                return command.ExitCode;
+            }
+        }
+
+        /// <summary>
+        /// Not inlined, so SampleAssembly is loaded, through the resolver, only when this runs.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string SampleMessage()
+        {
+            return new SampleAssembly.Class1().TestMessage1();
+        }
+
         /// <summary>
         /// Gets the file stream.
         /// </summary>

@@ -3,7 +3,7 @@ namespace SampleAssembly2
     /// <summary>
     /// Returns a fixed string so a host can confirm the library loaded.
     /// </summary>
-    public class MessageProvider
+    public class Class1
     {
         public string TestMessage1() 
         {

@@ -2,10 +2,10 @@ namespace DBRef.Configuration {
     using System.Configuration;
 
     /// <summary>Defines a configuration settings for DBRef</summary>
-    public class DBRef : ConfigurationSection {
+    public class DBRefSection : ConfigurationSection {
 
-        /// <summary>Creates a new instance of DBRef</summary>
-        public DBRef() { }
+        /// <summary>Creates a new instance of DBRefSection</summary>
+        public DBRefSection() { }
 
         /// <summary>The name of the application accessing the reference database</summary>
         [ConfigurationProperty("ApplicationName", IsRequired=true)]
@@ -21,6 +21,20 @@ namespace DBRef.Configuration {
         public string ReleaseVersion {
             get { return this["ReleaseVersion"] as string; }
             set { this["ReleaseVersion"] = value; }
+        }
+
+        /// <summary>The name of the connectionStrings entry of the reference database</summary>
+        [ConfigurationProperty("DatabaseConnection", IsRequired=true)]
+        public string DatabaseConnection {
+            get { return this["DatabaseConnection"] as string; }
+            set { this["DatabaseConnection"] = value; }
+        }
+
+        /// <summary>Whether the release's assemblies are cached beside DBRef.dll</summary>
+        [ConfigurationProperty("Cache", DefaultValue=false)]
+        public bool Cache {
+            get { return (bool)this["Cache"]; }
+            set { this["Cache"] = value; }
         }
 
         /// <summary>The assemblies to scan for data reference sets</summary>
