@@ -22,9 +22,10 @@ namespace Test
         /// </summary>
         TestContext testContextInstance;
 
-        /// <summary>The "DBRef" connection string of this program's App.config, and the folder the build puts the test in.</summary>
+        /// <summary>The "DBRef" connection string of this program's App.config, the folder the build puts the test in, and the sample assembly there.</summary>
         static readonly string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["DBRef"].ConnectionString;
         static readonly string Folder = Path.GetDirectoryName(typeof(Fixture).Assembly.Location);
+        static readonly string Sample = Path.Combine(Folder, "Samples", "SampleAssembly.dll");
         #region Constructors
 
         public Fixture()
@@ -187,9 +188,10 @@ namespace Test
         public void TestRegisterCommand()
         {
             string name = "RegisterApp " + Guid.NewGuid();
-            new Utility(LayConfig(name, "2.0", false)).Register();
-            new Utility(LayConfig(name, "2.0", false)).Register();
-            CollectionAssert.AreEqual(GetFileStream(Path.Combine(Folder, "Samples", "SampleAssembly.dll")), new DBRef.Database(ConnectionString).GetAssemblyStream("SampleAssembly.dll", "2.0", name));
+            string config = LayConfig(name, "2.0", false);
+            new Utility(config).Register();
+            new Utility(config).Register();
+            CollectionAssert.AreEqual(GetFileStream(Sample), new DBRef.Database(ConnectionString).GetAssemblyStream("SampleAssembly.dll", "2.0", name));
 
             // Registering again updates the same rows.
             using (DBRefDataDataContext data = new DBRefDataDataContext(ConnectionString))
@@ -218,7 +220,7 @@ namespace Test
         public void TestResolve()
         {
             DBRef.Database target = new DBRef.Database(ConnectionString);
-            target.RegisterAssembly("ConsoleApplication1", "1.0.0.0", new List<string>() { Path.Combine(Folder, "Samples", "SampleAssembly.dll") });
+            target.RegisterAssembly("ConsoleApplication1", "1.0.0.0", new List<string>() { Sample });
             Assert.AreEqual("Test from assembly1!", SampleMessage());
             Assert.IsNull(target.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("Unlisted, Version=1.0.0.0")));
             Assert.ThrowsException<ApplicationException>(() => target.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("NotRegistered")));
@@ -232,10 +234,11 @@ namespace Test
         {
             string name = "CacheApp " + Guid.NewGuid();
             string release = Path.Combine(Folder, "AssemblyCache", "3.0");
-            new Utility(LayConfig(name, "3.0", true)).Register();
-            new Utility(LayConfig(name, "3.0", true)).Register();
-            new Utility(LayConfig(name, "3.0", true));
-            CollectionAssert.AreEqual(GetFileStream(Path.Combine(Folder, "Samples", "SampleAssembly.dll")), GetFileStream(Path.Combine(release, "SampleAssembly.dll")));
+            string config = LayConfig(name, "3.0", true);
+            new Utility(config).Register();
+            new Utility(config).Register();
+            new Utility(config);
+            CollectionAssert.AreEqual(GetFileStream(Sample), GetFileStream(Path.Combine(release, "SampleAssembly.dll")));
 
             new Utility(LayConfig(name, "3.0", false));
             Assert.IsFalse(Directory.Exists(release));
@@ -249,7 +252,7 @@ namespace Test
         private string LayConfig(string applicationName, string release, bool cache)
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-            File.Copy(Path.Combine(Folder, "Samples", "SampleAssembly.dll"), Path.Combine(folder, "SampleAssembly.dll"));
+            File.Copy(Sample, Path.Combine(folder, "SampleAssembly.dll"));
             string config = Path.Combine(folder, "App.config");
             File.WriteAllText(config, string.Format(@"<configuration><configSections><section name=""DBRefSection"" type=""DBRef.Configuration.DBRefSection, DBRef""/></configSections>
 <DBRefSection ApplicationName=""{0}"" ReleaseVersion=""{1}"" DatabaseConnection=""DBRef"" Cache=""{2}""><Assemblies><Assembly Name=""SampleAssembly""/></Assemblies></DBRefSection>
