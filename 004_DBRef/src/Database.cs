@@ -91,9 +91,10 @@ namespace DBRef
 					System.IO.Directory.CreateDirectory(versionFolder);
 				System.IO.DirectoryInfo info = new System.IO.DirectoryInfo(versionFolder);
 
-				/* clean out the cache folder */
-				foreach (string filename in System.IO.Directory.GetFiles(versionFolder))
-					System.IO.File.Delete(filename);
+				/* clean out the cache folder when it is older than the application's modified date */
+				if (info.CreationTime != lastModified)
+					foreach (string filename in System.IO.Directory.GetFiles(versionFolder))
+						System.IO.File.Delete(filename);
 					
 				/* cache our latest assemblies */
 				if (info.CreationTime != lastModified)
@@ -130,9 +131,9 @@ namespace DBRef
 
 				string location = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 								
-				// Release and application name come from the running application's own
-				// DBRefSection, not from the section passed to the constructor.
-				DBRef.Configuration.DBRefSection dbRefConfig = System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
+				// Release and application name come from the section passed to the constructor, or
+				// from the running application's own DBRefSection when none was passed.
+				DBRef.Configuration.DBRefSection dbRefConfig = _dbRefConfig ?? System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
 				
 				if (_assemblies[name] != null)
 					asm = _assemblies[name] as System.Reflection.Assembly;
@@ -160,7 +161,7 @@ namespace DBRef
 		DBRef.Configuration.Assembly LoadAssemblyConfiguration(string name)
 		{
 			DBRef.Configuration.Assembly asm = null;
-			DBRef.Configuration.DBRefSection dbRefConfig = System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
+			DBRef.Configuration.DBRefSection dbRefConfig = _dbRefConfig ?? System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
 			foreach (DBRef.Configuration.Assembly a in dbRefConfig.Assemblies)
 			{
 				if (a.Name == name)
@@ -330,7 +331,7 @@ namespace DBRef
 		
 		public void TestConfig()
 		{
-			DBRef.Configuration.DBRefSection dbRefConfig = System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
+			DBRef.Configuration.DBRefSection dbRefConfig = _dbRefConfig ?? System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
 			System.Console.WriteLine("ApplicationName: {0}, ReleaseVersion: {1}, DatabaseConnection: {2}, Cache: {3}", dbRefConfig.ApplicationName, dbRefConfig.ReleaseVersion, dbRefConfig.DatabaseConnection, dbRefConfig.Cache);
 			foreach (DBRef.Configuration.Assembly a in dbRefConfig.Assemblies)
 				System.Console.WriteLine("Assembly: {0}", a.Name);

@@ -224,6 +224,10 @@ namespace Test
             Assert.AreEqual("Test from assembly1!", SampleMessage());
             Assert.IsNull(target.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("Unlisted, Version=1.0.0.0")));
             Assert.ThrowsException<ApplicationException>(() => target.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("NotRegistered")));
+
+            // A Database built from another config file, as DBRefCommand's is, resolves by that file's list.
+            System.Configuration.Configuration other = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new System.Configuration.ExeConfigurationFileMap() { ExeConfigFilename = LayConfig("OtherApp", "4.0", false) }, System.Configuration.ConfigurationUserLevel.None);
+            Assert.IsNull(new DBRef.Database(other.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection, other).CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("NotRegistered")));
         }
 
         /// <summary>
