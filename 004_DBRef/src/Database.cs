@@ -91,14 +91,14 @@ namespace DBRef
 					System.IO.Directory.CreateDirectory(versionFolder);
 				System.IO.DirectoryInfo info = new System.IO.DirectoryInfo(versionFolder);
 
-				/* clean out the cache folder when it is older than the application's modified date */
+				/* refresh the cache when its date differs from the application's */
 				if (info.CreationTime != lastModified)
+				{
+					/* clean out the cache folder */
 					foreach (string filename in System.IO.Directory.GetFiles(versionFolder))
 						System.IO.File.Delete(filename);
 					
-				/* cache our latest assemblies */
-				if (info.CreationTime != lastModified)
-				{
+					/* cache our latest assemblies */
 					foreach (DBRef.Configuration.Assembly asmConfig in _dbRefConfig.Assemblies)
 					{
 						SaveAssemblyToFileSystem(string.Format("{0}\\{1}.dll", versionFolder, asmConfig.Name), GetAssemblyStream(string.Format("{0}{1}", asmConfig.Name, ".dll"), _dbRefConfig.ReleaseVersion, _dbRefConfig.ApplicationName));
