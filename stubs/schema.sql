@@ -1,5 +1,5 @@
 -- Stand-in for the SQL Server reference database: the tables of DBRef's LINQ to SQL mapping
--- (004_DBRef/src/DBRefData.cs) on PostgreSQL. Apply it to an empty database (see README.md).
+-- (DBRef/DBRefData.cs) on PostgreSQL. Apply it to an empty database (see README.md).
 CREATE TABLE "Application" ("Id" uuid PRIMARY KEY, "Name" varchar(255) NOT NULL,
 	"CreatedBy" varchar(255), "CreatedDate" timestamp NOT NULL, "CreatedOnMachine" varchar(255),
 	"UpdatedBy" varchar(255), "UpdatedDate" timestamp, "UpdatedOnMachine" varchar(255));
