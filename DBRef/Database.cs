@@ -8,7 +8,7 @@ namespace DBRef
 		
 		static System.Collections.Hashtable _assemblies = new System.Collections.Hashtable();
 
-		DBRefDataDataContext _config = null;
+		DBRefDataDataContext _dataContext = null;
 		
 		DBRef.Configuration.DBRefSection _dbRefConfig = null;
 		#endregion
@@ -34,10 +34,10 @@ namespace DBRef
 				connectionString = System.Configuration.ConfigurationManager.ConnectionStrings[_dbRefConfig.DatabaseConnection].ConnectionString;
 			else
 				connectionString = c.ConnectionStrings.ConnectionStrings[_dbRefConfig.DatabaseConnection].ConnectionString;
-			_config = new DBRefDataDataContext(connectionString);
+			_dataContext = new DBRefDataDataContext(connectionString);
 			// The schema is created on first use when the database does not exist.
-			if (!_config.DatabaseExists())
-				_config.CreateDatabase();
+			if (!_dataContext.DatabaseExists())
+				_dataContext.CreateDatabase();
 			
 			SetupCaching();
 		}
@@ -47,9 +47,9 @@ namespace DBRef
 			// No section here, so no cache is set up; the resolver still reads the running
 			// application's own DBRefSection.
 			System.AppDomain.CurrentDomain.AssemblyResolve += this.CurrentDomain_AssemblyResolve;
-			_config = new DBRefDataDataContext(connectionString);
-			if (!_config.DatabaseExists())
-				_config.CreateDatabase();
+			_dataContext = new DBRefDataDataContext(connectionString);
+			if (!_dataContext.DatabaseExists())
+				_dataContext.CreateDatabase();
 		}
 		
 		#endregion
@@ -177,7 +177,7 @@ namespace DBRef
 		public Application CreateApplication(string name)
 		{
 			Application app = null;
-			var application = from a in _config.Applications where a.Name == name select a;
+			var application = from a in _dataContext.Applications where a.Name == name select a;
 			if (application.Count() == 0)
 			{
 				app = new Application() { 
@@ -187,7 +187,7 @@ namespace DBRef
 					CreatedDate = System.DateTime.Now,
 					CreatedOnMachine = System.Environment.MachineName,
 				};
-				_config.Applications.InsertOnSubmit(app);
+				_dataContext.Applications.InsertOnSubmit(app);
 			}
 			else
 			{
@@ -198,7 +198,7 @@ namespace DBRef
 				app.UpdatedOnMachine = System.Environment.MachineName;
 			}
 
-			_config.SubmitChanges();
+			_dataContext.SubmitChanges();
 			
 			return app;
 		}
@@ -222,7 +222,7 @@ namespace DBRef
 			{
 				// A row is identified by filename, version and name together, and a matching row
 				// has its Data replaced.
-				var assemblies = from a in _config.Assemblies where a.Filename == fileName && a.Version == assemblyVersion && a.Name == assemblyName select a;
+				var assemblies = from a in _dataContext.Assemblies where a.Filename == fileName && a.Version == assemblyVersion && a.Name == assemblyName select a;
 				if (assemblies.Count() == 0)
 				{
 					assemblyId = System.Guid.NewGuid();
@@ -237,7 +237,7 @@ namespace DBRef
 						CreatedDate = System.DateTime.Now,
 						CreatedOnMachine = System.Environment.MachineName
 					};
-					_config.Assemblies.InsertOnSubmit(asm);
+					_dataContext.Assemblies.InsertOnSubmit(asm);
 				}
 				else
 				{
@@ -251,7 +251,7 @@ namespace DBRef
 					asm.UpdatedOnMachine = System.Environment.MachineName;
 				}
 				
-				_config.SubmitChanges();
+				_dataContext.SubmitChanges();
 			}
 			finally
 			{
@@ -266,7 +266,7 @@ namespace DBRef
 			Manifest manifest = null;
 			// An existing manifest only gets new update stamps, and its IsActive value is left as
 			// it is.
-			var manifests = from m in _config.Manifests where m.ApplicationId == applicationId && m.Release == release && m.AssemblyId == assemblyId select m;
+			var manifests = from m in _dataContext.Manifests where m.ApplicationId == applicationId && m.Release == release && m.AssemblyId == assemblyId select m;
 			if (manifests.Count() == 0)
 			{
 				manifest = new Manifest()
@@ -281,7 +281,7 @@ namespace DBRef
 					CreatedOnMachine = System.Environment.MachineName
 				};
 				
-				_config.Manifests.InsertOnSubmit(manifest);
+				_dataContext.Manifests.InsertOnSubmit(manifest);
 			}
 			else
 			{
@@ -290,14 +290,14 @@ namespace DBRef
 				manifest.UpdatedDate = System.DateTime.Now;
 				manifest.UpdatedOnMachine = System.Environment.MachineName;
 			}
-			_config.SubmitChanges();
+			_dataContext.SubmitChanges();
 			return manifest;
 		}
 				
 		public System.Nullable<System.DateTime> GetApplicationDateModified()
 		{
 			// UpdatedDate is null until the application has been updated at least once.
-			var application = from a in _config.Applications where a.Name == _dbRefConfig.ApplicationName select a.UpdatedDate;
+			var application = from a in _dataContext.Applications where a.Name == _dbRefConfig.ApplicationName select a.UpdatedDate;
 			System.Nullable<System.DateTime> dateModified = null;
 			
 			if (application.Count() != 0)
@@ -309,9 +309,9 @@ namespace DBRef
 		public byte[] GetAssemblyStream(string fileName, string release, string applicationName)
 		{
 			// First throws when no active manifest of the release ties the file to the application.
-			var data = from m in _config.Manifests
-				join a in _config.Applications on m.ApplicationId equals a.Id
-				join asm in _config.Assemblies on m.AssemblyId equals asm.Id
+			var data = from m in _dataContext.Manifests
+				join a in _dataContext.Applications on m.ApplicationId equals a.Id
+				join asm in _dataContext.Assemblies on m.AssemblyId equals asm.Id
 				where a.Name == applicationName && m.Release == release && m.IsActive && asm.Filename == fileName
 				select asm.Data;
 			return data.First();

@@ -35,10 +35,10 @@ namespace DBRef.Command {
 
 
             }
-            catch (Exception example)
+            catch (Exception ex)
             {
                 // Placeholder 2 is the newline, putting message and details on separate lines.
-                System.Console.WriteLine(string.Format("An error occurred. {2}Message: {0}{2}Details:{1}", example.Message, example.ToString(), System.Environment.NewLine));
+                System.Console.WriteLine(string.Format("An error occurred. {2}Message: {0}{2}Details:{1}", ex.Message, ex.ToString(), System.Environment.NewLine));
                 Environment.Exit(9);
                 return;
             }

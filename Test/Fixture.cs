@@ -180,7 +180,7 @@ namespace Test
         }
         #endregion
 
-        #region Jobs
+        #region Register, Resolve and Cache
         /// <summary>
         ///Register: DBRefCommand's Utility registers the assemblies that a config lists from the config's folder
         ///</summary>
