@@ -128,8 +128,6 @@ namespace DBRef
 				System.Reflection.Assembly asm = null;
 				string[] parts = args.Name.Split(',');
 				string name = parts[0];
-
-				string location = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 								
 				// Release and application name come from the section passed to the constructor, or
 				// from the running application's own DBRefSection when none was passed.
@@ -215,47 +213,39 @@ namespace DBRef
 
 		public Assembly CreateAssembly(string fileName, byte[] data, string assemblyVersion, string assemblyName)
 		{
-			System.Guid assemblyId = System.Guid.Empty;
 			Assembly asm = null;
 			
-			try
+			// A row is identified by filename, version and name together, and a matching row
+			// has its Data replaced.
+			var assemblies = from a in _dataContext.Assemblies where a.Filename == fileName && a.Version == assemblyVersion && a.Name == assemblyName select a;
+			if (assemblies.Count() == 0)
 			{
-				// A row is identified by filename, version and name together, and a matching row
-				// has its Data replaced.
-				var assemblies = from a in _dataContext.Assemblies where a.Filename == fileName && a.Version == assemblyVersion && a.Name == assemblyName select a;
-				if (assemblies.Count() == 0)
+				asm = new Assembly()
 				{
-					assemblyId = System.Guid.NewGuid();
-					asm = new Assembly()
-					{
-						Id = assemblyId,
-						Filename = fileName,
-						Data = data,
-						Version = assemblyVersion,
-						Name = assemblyName,
-						CreatedBy = System.Environment.UserName,
-						CreatedDate = System.DateTime.Now,
-						CreatedOnMachine = System.Environment.MachineName
-					};
-					_dataContext.Assemblies.InsertOnSubmit(asm);
-				}
-				else
-				{
-					asm = assemblies.First();
-					asm.Filename = fileName;
-					asm.Name = assemblyName;
-					asm.Data = data;
-					asm.Version = assemblyVersion;
-					asm.UpdatedBy = System.Environment.UserName;
-					asm.UpdatedDate = System.DateTime.Now;
-					asm.UpdatedOnMachine = System.Environment.MachineName;
-				}
-				
-				_dataContext.SubmitChanges();
+					Id = System.Guid.NewGuid(),
+					Filename = fileName,
+					Data = data,
+					Version = assemblyVersion,
+					Name = assemblyName,
+					CreatedBy = System.Environment.UserName,
+					CreatedDate = System.DateTime.Now,
+					CreatedOnMachine = System.Environment.MachineName
+				};
+				_dataContext.Assemblies.InsertOnSubmit(asm);
 			}
-			finally
+			else
 			{
+				asm = assemblies.First();
+				asm.Filename = fileName;
+				asm.Name = assemblyName;
+				asm.Data = data;
+				asm.Version = assemblyVersion;
+				asm.UpdatedBy = System.Environment.UserName;
+				asm.UpdatedDate = System.DateTime.Now;
+				asm.UpdatedOnMachine = System.Environment.MachineName;
 			}
+			
+			_dataContext.SubmitChanges();
 			
 			return asm;
 		}

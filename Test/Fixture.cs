@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using DBRef;
-using System.Security.Cryptography;
 using System.IO;
 using System.Linq;
 using System.Diagnostics;
@@ -294,11 +293,7 @@ namespace Test
         /// <returns></returns>
         private byte[] GetFileStream(string filepath)
         {
-            string filename = string.Empty;
             byte[] byteArray = null;
-
-            //Extract the filename
-            filename = filepath.Substring(filepath.LastIndexOf("\\") + 1, filepath.Length - filepath.LastIndexOf("\\") - 1);
 
             // Open the file stream
             using (FileStream fstream = new FileStream(filepath, FileMode.Open))
