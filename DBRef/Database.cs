@@ -65,6 +65,15 @@ namespace DBRef
 			}
 		}
 		
+		DBRef.Configuration.DBRefSection DBRefConfig
+		{
+			get
+			{
+				// The section passed to the constructor, or the running application's own DBRefSection when none was passed.
+				return _dbRefConfig ?? System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
+			}
+		}
+		
 		#endregion
 		
 		#region Methods
@@ -129,9 +138,7 @@ namespace DBRef
 				string[] parts = args.Name.Split(',');
 				string name = parts[0];
 								
-				// Release and application name come from the section passed to the constructor, or
-				// from the running application's own DBRefSection when none was passed.
-				DBRef.Configuration.DBRefSection dbRefConfig = _dbRefConfig ?? System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
+				DBRef.Configuration.DBRefSection dbRefConfig = DBRefConfig;
 				
 				if (_assemblies[name] != null)
 					asm = _assemblies[name] as System.Reflection.Assembly;
@@ -159,7 +166,7 @@ namespace DBRef
 		DBRef.Configuration.Assembly LoadAssemblyConfiguration(string name)
 		{
 			DBRef.Configuration.Assembly asm = null;
-			DBRef.Configuration.DBRefSection dbRefConfig = _dbRefConfig ?? System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
+			DBRef.Configuration.DBRefSection dbRefConfig = DBRefConfig;
 			foreach (DBRef.Configuration.Assembly a in dbRefConfig.Assemblies)
 			{
 				if (a.Name == name)
@@ -321,7 +328,7 @@ namespace DBRef
 		
 		public void TestConfig()
 		{
-			DBRef.Configuration.DBRefSection dbRefConfig = _dbRefConfig ?? System.Configuration.ConfigurationManager.GetSection("DBRefSection") as DBRef.Configuration.DBRefSection;
+			DBRef.Configuration.DBRefSection dbRefConfig = DBRefConfig;
 			System.Console.WriteLine("ApplicationName: {0}, ReleaseVersion: {1}, DatabaseConnection: {2}, Cache: {3}", dbRefConfig.ApplicationName, dbRefConfig.ReleaseVersion, dbRefConfig.DatabaseConnection, dbRefConfig.Cache);
 			foreach (DBRef.Configuration.Assembly a in dbRefConfig.Assemblies)
 				System.Console.WriteLine("Assembly: {0}", a.Name);
